@@ -18,6 +18,14 @@ public partial class CTreeDotNet : IDisposable
         }
     }
 
+    private unsafe bool InitDatabase(string dbPath)
+    {
+        IntPtr intPtr = Marshal.StringToHGlobalAnsi(dbPath);
+        m_DbHandle = Module1.DbiOpenDatabase((sbyte*)(void*)intPtr);
+        Marshal.FreeHGlobal(intPtr);
+        return m_DbHandle != null;
+    }
+
     private unsafe void ReleaseHandle()
     {
         if (m_DbHandle != null)
@@ -95,6 +103,23 @@ public partial class CTreeDotNet : IDisposable
         return result;
     }
 
+    public unsafe IntPtr OpenTable(string tableName)
+    {
+        if (m_DbHandle == null)
+        {
+            return IntPtr.Zero;
+        }
+        if (tableName.Length == 0)
+        {
+            return IntPtr.Zero;
+        }
+        IntPtr intPtr = Marshal.StringToHGlobalAnsi(tableName);
+        sbyte* ptr = (sbyte*)(void*)intPtr;
+        void* result = Module1.DbiOpenTable(m_DbHandle, ptr);
+        Marshal.FreeHGlobal((IntPtr)(void*)ptr);
+        return (IntPtr)result;
+    }
+
     public unsafe void CloseTable(IntPtr tableHandle)
     {
         void* ptr = (void*)tableHandle;
@@ -162,6 +187,15 @@ public partial class CTreeDotNet : IDisposable
         Marshal.FreeHGlobal((IntPtr)(void*)ptr3);
         Marshal.FreeHGlobal((IntPtr)(void*)ptr4);
         return result == 0;
+    }
+
+    private unsafe void aet()
+    {
+        if (m_DbHandle != null)
+        {
+            Module1.DbiCloseDatabase(m_DbHandle);
+        }
+        ReleaseHandle();
     }
 
     [HandleProcessCorruptedStateExceptions]

@@ -6,6 +6,7 @@ internal unsafe partial class Module1
 {
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("ctree")]
     internal static extern short INTISAM(short arg0, short arg1, short arg2);
 
     [SuppressUnmanagedCodeSecurity]
@@ -22,32 +23,32 @@ internal unsafe partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+    [DllImport("kernel32", EntryPoint = "InitializeCriticalSection", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
     internal static extern void InitializeCriticalSection(_RTL_CRITICAL_SECTION* arg0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+    [DllImport("kernel32", EntryPoint = "EnterCriticalSection", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
     internal static extern void EnterCriticalSection(_RTL_CRITICAL_SECTION* arg0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+    [DllImport("kernel32", EntryPoint = "LeaveCriticalSection", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
     internal static extern void LeaveCriticalSection(_RTL_CRITICAL_SECTION* arg0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, PreserveSig = true, SetLastError = true)]
+    [DllImport("kernel32", EntryPoint = "DeleteCriticalSection", CallingConvention = CallingConvention.StdCall, PreserveSig = true, SetLastError = true)]
     internal static extern unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* arg0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("msvcrt", EntryPoint = "free", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal static extern unsafe void delete(void* arg0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("msvcrt", EntryPoint = "free", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal static extern void DeleteArray(void* p0);
 
     [SuppressUnmanagedCodeSecurity]
@@ -60,14 +61,17 @@ internal unsafe partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("ctree")]
     internal static extern unsafe short GTREC(short arg0, void* arg1, void* arg2);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("ctree")]
     internal static extern unsafe short NXTREC(short arg0, void* arg1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("ctree")]
     internal static extern unsafe short GTEREC(short arg0, void* arg1, void* arg2);
 
     [SuppressUnmanagedCodeSecurity]
@@ -79,11 +83,12 @@ internal unsafe partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+    [DllImport("kernel32", EntryPoint = "Sleep", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
     internal static extern void Sleep(uint dwMilliseconds);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("ctree")]
     internal static extern unsafe short EQLREC(short arg0, void* arg1, void* arg2);
 
     [SuppressUnmanagedCodeSecurity]
@@ -108,6 +113,7 @@ internal unsafe partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
+    [DllImport("ctree")]
     internal static extern unsafe short OPNRFIL(short __filno, sbyte* xfile, short arg2);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -116,10 +122,12 @@ internal unsafe partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
+    [DllImport("ctree")]
     internal static extern short CLRFIL(short arg0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
+    [DllImport("ctree")]
     internal static extern unsafe int GETDODA(short arg0, int arg1, void* arg2, short arg3);
 
     [SuppressUnmanagedCodeSecurity]
@@ -152,10 +160,12 @@ internal unsafe partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
+    [DllImport("ctree")]
     internal static extern unsafe short LTEREC(short arg0, void* arg1, void* arg2);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("ctree")]
     internal static extern unsafe short FRSREC(short xfile, void* arg1);
 
     [SuppressUnmanagedCodeSecurity]
@@ -172,6 +182,7 @@ internal unsafe partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("ctree")]
     internal static extern unsafe short LTREC(short arg0, void* arg1, void* arg2);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -180,103 +191,91 @@ internal unsafe partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("ctree")]
     internal static extern unsafe int GETIFIL(short __filno, int arg1, void* arg2);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("msvcrt", EntryPoint = "malloc", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal static extern unsafe void* NewArray(uint p0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("msvcrt", EntryPoint = "malloc", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal static extern unsafe void* @new(uint p0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("msvcrt", EntryPoint = "atoi", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal static extern unsafe int atoi(sbyte* p0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("msvcrt", EntryPoint = "_atoi64", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal static extern long _atoi64(sbyte* p0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("msvcrt", EntryPoint = "strncmp", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal static extern unsafe int strncmp(sbyte* p0, sbyte* p1, uint p2);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("msvcrt", EntryPoint = "strnicmp", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal static extern unsafe int strnicmp(sbyte* p0, sbyte* p1, uint p2);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern String* StringConstruct(String* p0, String* p1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern String* StringConstruct(String* p0, sbyte* p1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern String* StringConstruct(String* p0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern void StringDestruct(String* p0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern sbyte* StringCStr(String* p0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern String* StringAssign(String* p0, String* p1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern Time* TimeConstruct(Time* p0, short p1, short p2, short p3, short p4);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern Date* DateConstruct(Date* p0, uint p1, uint p2, uint p3);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [return: MarshalAs(UnmanagedType.U1)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern bool DateTimeSet(DateTime* arg0, Date arg1, Time arg2);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern DateTime* DateTimeConstruct(DateTime* p0, long p1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [return: MarshalAs(UnmanagedType.U1)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern bool DateTimeFromString(DateTime* p0, String* p1, DateTime.StrFmtE p2, [MarshalAs(UnmanagedType.U1)] bool p3);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern String* DateTimeToString(DateTime* p0, String* p1, DateTime.StrFmtE p2);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     internal static extern CslAddLibInfo* CslAddLibInfoConstruct(CslAddLibInfo* p0, sbyte* p1, sbyte* p2, sbyte* p3);
 
     internal static void AllocData(DbiFieldData* field, uint size)
