@@ -483,12 +483,89 @@ namespace Ixdalin.APE.SDK
         public APE_SDK()
         {
             m_pAPEBaseInterface = APE_SDK_native();
+            Initialize();
+        }
+
+        private static APEBaseInterfaceCPP* APE_SDK_native()
+        {
+            return MilaNor_native.CreateInterface();
         }
 
         private void Initialize()
         {
+            m_Event = new EventHandler(OnEvent);
+            m_EntranceState = new EntranceStateHandler(OnEntranceState);
+            m_ConfigurationChange = new ConfigurationChangeHandler(OnConfigurationChange);
+            m_PersonChange = new PersonChangeHandler(OnPersonChange);
+            MilaNor_native.RegisterCallbacks(m_pAPEBaseInterface,
+                Marshal.GetFunctionPointerForDelegate(m_Event),
+                Marshal.GetFunctionPointerForDelegate(m_EntranceState),
+                Marshal.GetFunctionPointerForDelegate(m_ConfigurationChange),
+                Marshal.GetFunctionPointerForDelegate(m_PersonChange));
         }
         #endregion Initialize
+
+
+        #region native callbacks
+        private void OnEvent(AC_Event arg)
+        {
+            APE_Event evt = new APE_Event();
+            evt.LacNo = arg.LacNo;
+            evt.GID = arg.GID;
+            evt.DID = arg.DID;
+            evt.DoorNo = arg.DoorNo;
+            evt.DestNo = arg.DestNo;
+            evt.AuthNo = arg.AuthNo;
+            evt.Date = new string(arg.Date);
+            evt.MsgNo = arg.MsgNo;
+            evt.CodeData = new string(arg.CodeData);
+            evt.CountryCode = arg.CountryCode;
+            evt.CustomerCode = arg.CustomerCode;
+            evt.CodeNoVersion = arg.CodeNoVersion;
+            evt.CodeNo = new string(arg.CodeNo);
+            evt.ExtraData = new string(arg.ExtraData);
+            evt.Device = new string(arg.Device);
+            evt.Reader = new string(arg.Reader);
+            evt.RCP = new string(arg.RCP);
+            evt.Cat = arg.Cat;
+            evt.MessageText = new string(arg.MessageText);
+            evt.PersonID = new string(arg.PersonID);
+            evt.CardNo = new string(arg.CardNo);
+            evt.PersonNo = new string(arg.PersonNo);
+            evt.LastName = new string(arg.LastName);
+            evt.FirstName = new string(arg.FirstName);
+            evt.Company = new string(arg.Company);
+            evt.MessageType = new string(arg.MessageType);
+            evt.AdditionalInfo = new string(arg.AdditionalInfo);
+            evt.DateLAC = new string(arg.DateLAC);
+            evt.AlarmCam = arg.AlarmCam;
+            evt.CamImage = arg.CamImage;
+            raise_ReceiveEvent(this, new APEEventArgs { evt = evt });
+        }
+
+        private void OnEntranceState(AC_Entrancetate arg)
+        {
+            APE_EntranceState est = new APE_EntranceState();
+            est.No = arg.No;
+            est.Name = new string(arg.Name);
+            est.DoorState = arg.DoorState;
+            est.OperationState = arg.OperationState;
+            raise_ReceiveEntranceState(this, new APEEntranceStateArgs { est = est });
+        }
+
+        private void OnConfigurationChange()
+        {
+            raise_ReceiveConfigurationChange(this, EventArgs.Empty);
+        }
+
+        private void OnPersonChange(AC_PersonChange* arg)
+        {
+            APE_PersonChange apePersonChange = new APE_PersonChange();
+            apePersonChange.Action = arg->Action;
+            apePersonChange.PersonID = arg->PersonID;
+            raise_ReceivePersonChange(this, new APEPersonChangeArgs { apePersonChange = apePersonChange });
+        }
+        #endregion native callbacks
 
 
         #region protected functions
@@ -517,6 +594,11 @@ namespace Ixdalin.APE.SDK
         public int DeletePerson(APE_Person ApePerson)
         {
             return DeletePerson(ApePerson.PersonID);
+        }
+
+        public int DeletePerson(int PersonID)
+        {
+            return MilaNor_native.DeletePerson(m_pAPEBaseInterface, PersonID);
         }
         #endregion
         #endregion
