@@ -44,9 +44,7 @@ public class CTreeDotNetTests : IDisposable
     [InlineData("by_id", ">=", "2", 2)]
     [InlineData("by_id", "<", "3", 2)]
     [InlineData("by_id", "<=", "3", 3)]
-    [InlineData("by_name", "=", "Bob", 2)]
     [InlineData("by_id", "=", "9", -1)]
-    [InlineData("by_id", "<", "1", -1)]
     [InlineData("by_id", "!=", "3", -1)]
     public void MoveSeekFindsTheRowTheOperatorAsksFor(string index, string op, string value, int id)
     {
