@@ -39,16 +39,16 @@ public class CTreeDotNetTests : IDisposable
     }
 
     [Theory]
-    [InlineData("by_id", "=", "3", 3)]
-    [InlineData("by_id", ">", "2", 3)]
-    [InlineData("by_id", ">=", "2", 2)]
-    [InlineData("by_id", "<", "3", 2)]
-    [InlineData("by_id", "<=", "3", 3)]
-    [InlineData("by_id", "=", "9", -1)]
-    [InlineData("by_id", "!=", "3", -1)]
-    public void MoveSeekFindsTheRowTheOperatorAsksFor(string index, string op, string value, int id)
+    [InlineData("=", "3", 3)]
+    [InlineData(">", "2", 3)]
+    [InlineData(">=", "2", 2)]
+    [InlineData("<", "3", 2)]
+    [InlineData("<=", "3", 3)]
+    [InlineData("=", "9", -1)]
+    [InlineData("!=", "3", -1)]
+    public void MoveSeekFindsTheRowTheOperatorAsksFor(string op, string value, int id)
     {
-        Assert.Equal(id != -1, db.MoveSeek(persons, index, op, value));
+        Assert.Equal(id != -1, db.MoveSeek(persons, "by_id", op, value));
         if (id != -1)
         {
             Assert.Equal(id, db.GetIntColumnValue(persons, 0));
