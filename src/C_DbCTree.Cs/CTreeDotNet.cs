@@ -92,14 +92,14 @@ public partial class CTreeDotNet : IDisposable
         {
             return string.Empty;
         }
-        sbyte* ptr2 = (sbyte*)Module1.aej((uint)num);
+        sbyte* ptr2 = (sbyte*)Module1.NewArray((uint)num);
         if (!Module1.DbiGetColValueStrIdx(ptr2, (uint)num, ptr, (uint)columnIndex))
         {
-            Module1.aei((void*)ptr2);
+            Module1.DeleteArray(ptr2);
             return string.Empty;
         }
         string result = new string(ptr2);
-        Module1.aei((void*)ptr2);
+        Module1.DeleteArray(ptr2);
         return result;
     }
 
@@ -189,7 +189,7 @@ public partial class CTreeDotNet : IDisposable
         return result == 0;
     }
 
-    private unsafe void aet()
+    private unsafe void CloseDatabase()
     {
         if (m_DbHandle != null)
         {
@@ -203,7 +203,7 @@ public partial class CTreeDotNet : IDisposable
     {
         if (disposing)
         {
-            aet();
+            CloseDatabase();
             return;
         }
         if (m_DbHandle != null)

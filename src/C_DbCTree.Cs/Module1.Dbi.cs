@@ -304,24 +304,4 @@ internal unsafe partial class Module1
         field->length = len;
         return true;
     }
-
-    internal static void* aej(uint size)
-    {
-        return NewArray(size);
-    }
-
-    internal static void aei(void* p)
-    {
-        DeleteArray(p);
-    }
-
-    internal static void aeg(String* target, String* source)
-    {
-        StringConstruct(target, source);
-    }
-
-    internal static void aeh(String* value)
-    {
-        StringDestruct(value);
-    }
 }

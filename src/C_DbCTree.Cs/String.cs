@@ -8,12 +8,12 @@ internal struct String
     [SpecialName]
     public static unsafe void Copy(String* target, String* source)
     {
-        Module1.aeg(target, source);
+        Module1.StringConstruct(target, source);
     }
 
     [SpecialName]
     public static unsafe void Destroy(String* value)
     {
-        Module1.aeh(value);
+        Module1.StringDestruct(value);
     }
 }
