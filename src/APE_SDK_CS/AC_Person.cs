@@ -7,12 +7,12 @@ namespace Ixdalin.APE.SDK
     {
         public static void set(AC_Person* lvalue, AC_Person* rvalue)
         {
-            MilaNor_native.CopyPerson(lvalue, rvalue);
+            APENative.CopyPerson(lvalue, rvalue);
         }
 
         public static void set(AC_Person* lvalue)
         {
-            MilaNor_native.InitPerson(lvalue);
+            APENative.InitPerson(lvalue);
         }
     }
 }

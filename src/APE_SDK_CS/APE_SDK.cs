@@ -450,7 +450,7 @@ namespace Ixdalin.APE.SDK
 
         private unsafe delegate void PersonChangeHandler(AC_PersonChange* arg); 
         private delegate void EventHandler(AC_Event arg);
-        private delegate void EntranceStateHandler(AC_Entrancetate arg);
+        private delegate void EntranceStateHandler(AC_EntranceState arg);
         private delegate void ConfigurationChangeHandler();
 
         public string GetExpectedVersion()
@@ -488,7 +488,7 @@ namespace Ixdalin.APE.SDK
 
         private static APEBaseInterfaceCPP* APE_SDK_native()
         {
-            return MilaNor_native.CreateInterface();
+            return APENative.CreateInterface();
         }
 
         private void Initialize()
@@ -497,7 +497,7 @@ namespace Ixdalin.APE.SDK
             m_EntranceState = new EntranceStateHandler(OnEntranceState);
             m_ConfigurationChange = new ConfigurationChangeHandler(OnConfigurationChange);
             m_PersonChange = new PersonChangeHandler(OnPersonChange);
-            MilaNor_native.RegisterCallbacks(m_pAPEBaseInterface,
+            APENative.RegisterCallbacks(m_pAPEBaseInterface,
                 Marshal.GetFunctionPointerForDelegate(m_Event),
                 Marshal.GetFunctionPointerForDelegate(m_EntranceState),
                 Marshal.GetFunctionPointerForDelegate(m_ConfigurationChange),
@@ -543,7 +543,7 @@ namespace Ixdalin.APE.SDK
             raise_ReceiveEvent(this, new APEEventArgs { evt = evt });
         }
 
-        private void OnEntranceState(AC_Entrancetate arg)
+        private void OnEntranceState(AC_EntranceState arg)
         {
             APE_EntranceState est = new APE_EntranceState();
             est.No = arg.No;
@@ -587,7 +587,7 @@ namespace Ixdalin.APE.SDK
         public void ShowTime(string strFun, bool bStart)
         {
             IntPtr ptrFun = Marshal.StringToHGlobalAnsi(strFun);
-            MilaNor_native.ShowTime(m_pAPEBaseInterface, (sbyte*)ptrFun.ToPointer(), bStart);
+            APENative.ShowTime(m_pAPEBaseInterface, (sbyte*)ptrFun.ToPointer(), bStart);
         }
 
         #region SDK Interface
@@ -598,7 +598,7 @@ namespace Ixdalin.APE.SDK
 
         public int DeletePerson(int PersonID)
         {
-            return MilaNor_native.DeletePerson(m_pAPEBaseInterface, PersonID);
+            return APENative.DeletePerson(m_pAPEBaseInterface, PersonID);
         }
         #endregion
         #endregion

@@ -1,4 +1,4 @@
-// Stand-in for the native APE SDK (APEBaseInterfaceCPP, reached through MilaNor_native) and the
+// Stand-in for the native APE SDK (APEBaseInterfaceCPP, reached through APENative) and the
 // APE server that it talks to, which drives the doors. Neither can be had here. This plain
 // stand-in holds only what APE_SDK calls: the interface with the SDK's and the server's version
 // and the registered callbacks, timing, and a server that keeps a set of persons, deletes them and
@@ -19,7 +19,7 @@ namespace Ixdalin.APE.SDK
         public fixed char SdkVersion[100];
         public fixed char ServerVersion[100];
         public delegate* unmanaged[Cdecl]<AC_Event, void> OnEvent;
-        public delegate* unmanaged[Cdecl]<AC_Entrancetate, void> OnEntranceState;
+        public delegate* unmanaged[Cdecl]<AC_EntranceState, void> OnEntranceState;
         public delegate* unmanaged[Cdecl]<void> OnConfigurationChange;
         public delegate* unmanaged[Cdecl]<AC_PersonChange*, void> OnPersonChange;
     }
@@ -33,7 +33,7 @@ namespace Ixdalin.APE.SDK
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    internal unsafe struct AC_Entrancetate
+    internal unsafe struct AC_EntranceState
     {
         public int No;
         public char* Name;
@@ -48,7 +48,7 @@ namespace Ixdalin.APE.SDK
         public int PersonID;
     }
 
-    internal static unsafe class MilaNor_native
+    internal static unsafe class APENative
     {
         public const string Version = "4.0.0.0";
 
@@ -71,7 +71,7 @@ namespace Ixdalin.APE.SDK
         internal static void RegisterCallbacks(APEBaseInterfaceCPP* sdk, IntPtr onEvent, IntPtr onEntranceState, IntPtr onConfigurationChange, IntPtr onPersonChange)
         {
             sdk->OnEvent = (delegate* unmanaged[Cdecl]<AC_Event, void>)onEvent;
-            sdk->OnEntranceState = (delegate* unmanaged[Cdecl]<AC_Entrancetate, void>)onEntranceState;
+            sdk->OnEntranceState = (delegate* unmanaged[Cdecl]<AC_EntranceState, void>)onEntranceState;
             sdk->OnConfigurationChange = (delegate* unmanaged[Cdecl]<void>)onConfigurationChange;
             sdk->OnPersonChange = (delegate* unmanaged[Cdecl]<AC_PersonChange*, void>)onPersonChange;
         }
@@ -154,7 +154,7 @@ namespace Ixdalin.APE.SDK
             List<IntPtr> texts = new List<IntPtr>();
             if (s_Client != null && s_Client->OnEntranceState != null)
             {
-                s_Client->OnEntranceState(ToNative<AC_Entrancetate>(state, texts));
+                s_Client->OnEntranceState(ToNative<AC_EntranceState>(state, texts));
             }
             texts.ForEach(Marshal.FreeHGlobal);
         }
