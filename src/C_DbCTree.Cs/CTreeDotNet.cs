@@ -20,9 +20,9 @@ public partial class CTreeDotNet : IDisposable
 
     private unsafe bool InitDatabase(string dbPath)
     {
-        IntPtr intPtr = Marshal.StringToHGlobalAnsi(dbPath);
-        m_DbHandle = Module1.DbiOpenDatabase((sbyte*)(void*)intPtr);
-        Marshal.FreeHGlobal(intPtr);
+        IntPtr path = Marshal.StringToHGlobalAnsi(dbPath);
+        m_DbHandle = Module1.DbiOpenDatabase((sbyte*)path);
+        Marshal.FreeHGlobal(path);
         return m_DbHandle != null;
     }
 
@@ -36,18 +36,18 @@ public partial class CTreeDotNet : IDisposable
 
     public unsafe int GetColumnCount(IntPtr tableHandle)
     {
-        void* ptr = (void*)tableHandle;
-        if (ptr == null)
+        void* table = (void*)tableHandle;
+        if (table == null)
         {
             return -1;
         }
-        return (int)Module1.DbiGetNrCols(ptr);
+        return (int)Module1.DbiGetNrCols(table);
     }
 
     public unsafe int GetIndexByColumnName(IntPtr tableHandle, string columnName)
     {
-        void* ptr = (void*)tableHandle;
-        if (ptr == null)
+        void* table = (void*)tableHandle;
+        if (table == null)
         {
             return -1;
         }
@@ -55,17 +55,16 @@ public partial class CTreeDotNet : IDisposable
         {
             return -1;
         }
-        IntPtr intPtr = Marshal.StringToHGlobalAnsi(columnName);
-        sbyte* ptr2 = (sbyte*)(void*)intPtr;
-        uint result = Module1.DbiGetIndexByColName(ptr, ptr2);
-        Marshal.FreeHGlobal((IntPtr)(void*)ptr2);
+        IntPtr name = Marshal.StringToHGlobalAnsi(columnName);
+        uint result = Module1.DbiGetIndexByColName(table, (sbyte*)name);
+        Marshal.FreeHGlobal(name);
         return (int)result;
     }
 
     public unsafe int GetIntColumnValue(IntPtr tableHandle, int columnIndex)
     {
-        void* ptr = (void*)tableHandle;
-        if (ptr == null)
+        void* table = (void*)tableHandle;
+        if (table == null)
         {
             return -1;
         }
@@ -73,13 +72,13 @@ public partial class CTreeDotNet : IDisposable
         {
             return -1;
         }
-        return Module1.DbiGetColValueIntIdx(ptr, (uint)columnIndex);
+        return Module1.DbiGetColValueIntIdx(table, (uint)columnIndex);
     }
 
     public unsafe string GetStringColumnValue(IntPtr tableHandle, int columnIndex, int maxLength)
     {
-        void* ptr = (void*)tableHandle;
-        if (ptr == null)
+        void* table = (void*)tableHandle;
+        if (table == null)
         {
             return string.Empty;
         }
@@ -87,19 +86,19 @@ public partial class CTreeDotNet : IDisposable
         {
             return string.Empty;
         }
-        int num = maxLength + 1;
-        if (num < 0)
+        int bufferLength = maxLength + 1;
+        if (bufferLength < 0)
         {
             return string.Empty;
         }
-        sbyte* ptr2 = (sbyte*)Module1.NewArray((uint)num);
-        if (!Module1.DbiGetColValueStrIdx(ptr2, (uint)num, ptr, (uint)columnIndex))
+        sbyte* buffer = (sbyte*)Module1.NewArray((uint)bufferLength);
+        if (!Module1.DbiGetColValueStrIdx(buffer, (uint)bufferLength, table, (uint)columnIndex))
         {
-            Module1.DeleteArray(ptr2);
+            Module1.DeleteArray(buffer);
             return string.Empty;
         }
-        string result = new string(ptr2);
-        Module1.DeleteArray(ptr2);
+        string result = new string(buffer);
+        Module1.DeleteArray(buffer);
         return result;
     }
 
@@ -113,26 +112,25 @@ public partial class CTreeDotNet : IDisposable
         {
             return IntPtr.Zero;
         }
-        IntPtr intPtr = Marshal.StringToHGlobalAnsi(tableName);
-        sbyte* ptr = (sbyte*)(void*)intPtr;
-        void* result = Module1.DbiOpenTable(m_DbHandle, ptr);
-        Marshal.FreeHGlobal((IntPtr)(void*)ptr);
+        IntPtr name = Marshal.StringToHGlobalAnsi(tableName);
+        void* result = Module1.DbiOpenTable(m_DbHandle, (sbyte*)name);
+        Marshal.FreeHGlobal(name);
         return (IntPtr)result;
     }
 
     public unsafe void CloseTable(IntPtr tableHandle)
     {
-        void* ptr = (void*)tableHandle;
-        if (ptr != null)
+        void* table = (void*)tableHandle;
+        if (table != null)
         {
-            Module1.DbiCloseTable(ptr);
+            Module1.DbiCloseTable(table);
         }
     }
 
     public unsafe bool MoveFirst(IntPtr tableHandle, string indexName)
     {
-        void* ptr = (void*)tableHandle;
-        if (ptr == null)
+        void* table = (void*)tableHandle;
+        if (table == null)
         {
             return false;
         }
@@ -140,27 +138,26 @@ public partial class CTreeDotNet : IDisposable
         {
             return false;
         }
-        IntPtr intPtr = Marshal.StringToHGlobalAnsi(indexName);
-        sbyte* ptr2 = (sbyte*)(void*)intPtr;
-        uint result = Module1.DbiMoveFirst(ptr, ptr2);
-        Marshal.FreeHGlobal((IntPtr)(void*)ptr2);
+        IntPtr index = Marshal.StringToHGlobalAnsi(indexName);
+        uint result = Module1.DbiMoveFirst(table, (sbyte*)index);
+        Marshal.FreeHGlobal(index);
         return result == 0;
     }
 
     public unsafe bool MoveNext(IntPtr tableHandle)
     {
-        void* ptr = (void*)tableHandle;
-        if (ptr == null)
+        void* table = (void*)tableHandle;
+        if (table == null)
         {
             return false;
         }
-        return Module1.DbiMoveNext(ptr) == 0;
+        return Module1.DbiMoveNext(table) == 0;
     }
 
     public unsafe bool MoveSeek(IntPtr tableHandle, string indexName, string compareOp, string searchValue)
     {
-        void* ptr = (void*)tableHandle;
-        if (ptr == null)
+        void* table = (void*)tableHandle;
+        if (table == null)
         {
             return false;
         }
@@ -176,16 +173,13 @@ public partial class CTreeDotNet : IDisposable
         {
             return false;
         }
-        IntPtr intPtr = Marshal.StringToHGlobalAnsi(indexName);
-        sbyte* ptr2 = (sbyte*)(void*)intPtr;
-        IntPtr intPtr2 = Marshal.StringToHGlobalAnsi(compareOp);
-        sbyte* ptr3 = (sbyte*)(void*)intPtr2;
-        IntPtr intPtr3 = Marshal.StringToHGlobalAnsi(searchValue);
-        sbyte* ptr4 = (sbyte*)(void*)intPtr3;
-        uint result = Module1.DbiSeek(ptr, ptr2, ptr3, ptr4, 0, 0);
-        Marshal.FreeHGlobal((IntPtr)(void*)ptr2);
-        Marshal.FreeHGlobal((IntPtr)(void*)ptr3);
-        Marshal.FreeHGlobal((IntPtr)(void*)ptr4);
+        IntPtr index = Marshal.StringToHGlobalAnsi(indexName);
+        IntPtr op = Marshal.StringToHGlobalAnsi(compareOp);
+        IntPtr value = Marshal.StringToHGlobalAnsi(searchValue);
+        uint result = Module1.DbiSeek(table, (sbyte*)index, (sbyte*)op, (sbyte*)value, 0, 0);
+        Marshal.FreeHGlobal(index);
+        Marshal.FreeHGlobal(op);
+        Marshal.FreeHGlobal(value);
         return result == 0;
     }
 
