@@ -280,15 +280,15 @@ internal unsafe partial class Module1
 
     internal static void AllocData(DbiFieldData* field, uint size)
     {
-        uint allocated = *(uint*)((byte*)field + 16);
+        uint allocated = field->size;
         if (allocated < size)
         {
             if (allocated > 0u)
             {
-                delete(*(void**)((byte*)field + 8));
+                delete(field->data);
             }
-            *(void**)((byte*)field + 8) = NewArray(size);
-            *(uint*)((byte*)field + 16) = size;
+            field->data = NewArray(size);
+            field->size = size;
         }
     }
 
