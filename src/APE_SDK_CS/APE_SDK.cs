@@ -623,12 +623,12 @@ namespace Ixdalin.APE.SDK
         }
 
         [SpecialName]
-        protected virtual void raise_ReceiveEvent(object value0, APEEventArgs value1)
+        protected virtual void raise_ReceiveEvent(object sender, APEEventArgs e)
         {
             GetEventHandler getEventHandler = m_GetEvent;
             if (getEventHandler != null)
             {
-                getEventHandler(value0, value1);
+                getEventHandler(sender, e);
             }
         }
         #endregion
@@ -652,12 +652,12 @@ namespace Ixdalin.APE.SDK
         }
 
         [SpecialName]
-        protected virtual void raise_ReceiveEntranceState(object value0, APEEntranceStateArgs value1)
+        protected virtual void raise_ReceiveEntranceState(object sender, APEEntranceStateArgs e)
         {
             GetEntranceStateHandler getEntranceStateHandler = m_GetEntranceState;
             if (getEntranceStateHandler != null)
             {
-                getEntranceStateHandler(value0, value1);
+                getEntranceStateHandler(sender, e);
             }
         }
         #endregion
@@ -682,12 +682,12 @@ namespace Ixdalin.APE.SDK
         }
 
         [SpecialName]
-        protected virtual void raise_ReceiveConfigurationChange(object value0, EventArgs value1)
+        protected virtual void raise_ReceiveConfigurationChange(object sender, EventArgs e)
         {
             GetConfigurationChangeHandler getConfigurationChangeHandler = m_GetConfigurationChange;
             if (getConfigurationChangeHandler != null)
             {
-                getConfigurationChangeHandler(value0, value1);
+                getConfigurationChangeHandler(sender, e);
             }
         }
         #endregion
@@ -712,12 +712,12 @@ namespace Ixdalin.APE.SDK
         }
 
         [SpecialName]
-        protected virtual void raise_ReceivePersonChange(object value0, APEPersonChangeArgs value1)
+        protected virtual void raise_ReceivePersonChange(object sender, APEPersonChangeArgs e)
         {
             GetPersonChangeHandler getPersonChangeHandler = m_GetPersonChange;
             if (getPersonChangeHandler != null)
             {
-                getPersonChangeHandler(value0, value1);
+                getPersonChangeHandler(sender, e);
             }
         }
         #endregion
